@@ -4,6 +4,7 @@ using System.Linq;
 using System.Configuration;
 using System.Xml;
 using System.Threading;
+using System.Diagnostics.CodeAnalysis;
 
 using Encore.Logger;
 using Encore.DAL.Interface;
@@ -22,7 +23,6 @@ using PTD = Zentevik.Obtedex.TherapyDataContainers.PTD;
 using Zentevik.Obtedex.TherapySummarization.Main;
 using PSTD = Zentevik.Obtedex.TherapyDataContainers.PSTD;
 using Zentevik.Obtedex.TherapyDataContainers.Exception;
-using MediaController = Encore.MediaController.Common;
 
 using Encore.Utilities;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
@@ -42,6 +42,7 @@ using Encore.BL.Infrastructure;
 namespace Encore.BL.DataParsing
 {
     using Exception = System.Exception;
+    using MediaController = Encore.MediaController.Common;
 
     /// <summary>
     /// Contains business logic that deals with storing and retrieving therapy data
@@ -2921,7 +2922,7 @@ namespace Encore.BL.DataParsing
 
             // The version is found once from the whole list of codes, because it depends on the
             // combination of codes rather than on each code alone.
-            Zentevik.Obtedex.TherapyDataContainers.PerformanceCheckVersion version = DataEncodeDecode.GetPerformanceCheckVersion(obfuscatedCodes);
+            Zentevik.Obtedex.TherapyDataContainers.PerformanceCheckVersion version = Zentevik.Obtedex.TherapyParsing.Main.DataEncodeDecode.GetPerformanceCheckVersion(obfuscatedCodes);
             try
             {
                 // Any known version leads to the decode below, which always decodes as V1_0.
@@ -2930,7 +2931,7 @@ namespace Encore.BL.DataParsing
                     foreach (string code in obfuscatedCodes)
                     {
                         // we are not passing in version since we have already determined it.
-                        Zentevik.Obtedex.TherapyDataContainers.PerformanceCheck.PerformanceCheckCodeRawParseResult result = DataEncodeDecode.DecodeObfuscatedPerformanceCheckCodeRaw(code, Zentevik.Obtedex.TherapyDataContainers.PerformanceCheckVersion.V1_0);
+                        Zentevik.Obtedex.TherapyDataContainers.PerformanceCheck.PerformanceCheckCodeRawParseResult result = Zentevik.Obtedex.TherapyParsing.Main.DataEncodeDecode.DecodeObfuscatedPerformanceCheckCodeRaw(code, Zentevik.Obtedex.TherapyDataContainers.PerformanceCheckVersion.V1_0);
                         if (result.Successful)
                         {
                             results.PerformanceCodes.Add(result.ParsedCode);

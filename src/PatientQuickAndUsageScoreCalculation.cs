@@ -8,12 +8,12 @@ using Encore.DAL.Interface;
 using Encore.DataContainers.Entity;
 using Encore.DI;
 using Encore.Exception;
-using Philips.Respironics.TherapyDataContainers.Base;
+using Zentevik.Obtedex.TherapyDataContainers.Base;
 using Encore.BL.Infrastructure;
 using Encore.BL.Interface;
 using System.Diagnostics.CodeAnalysis;
 using Encore.Utilities;
-using Philips.Respironics.TherapyDataContainers.DataParsing.SmartCard;
+using Zentevik.Obtedex.TherapyDataContainers.DataParsing.SmartCard;
 
 namespace Encore.BL.DataParsing
 {

@@ -1,0 +1,11 @@
+namespace Encore.DataContainers.Communications
+{
+    /// <summary>
+    /// Area a patient notification belongs to.
+    /// </summary>
+    public enum NotificationCategory
+    {
+        Rx,
+        TherapyData
+    }
+}

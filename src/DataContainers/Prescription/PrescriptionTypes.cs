@@ -1,0 +1,13 @@
+namespace Encore.DataContainers.Prescription
+{
+    /// <summary>
+    /// Kinds of device prescriptions.
+    /// </summary>
+    public enum PrescriptionTypes
+    {
+        CPAP,
+        APAP,
+        APAPTrial,
+        BiLevel
+    }
+}

@@ -1,0 +1,10 @@
+namespace Encore.PatientDeviceMessage.Contract
+{
+    /// <summary>
+    /// Reads patients' device messages.
+    /// </summary>
+    public interface IRetrievePatientMessages
+    {
+        MessageInteraction GetPatientMessagesInteractionByPatient(int patientId);
+    }
+}
