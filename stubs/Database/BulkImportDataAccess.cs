@@ -1,7 +1,7 @@
 // Stand-in for the SQL Server database: reads bulk-import entity rows of the in-memory tables.
 using Encore.DAL.Interface.BulkImport;
 using Encore.EDI.DataContainers;
-using System;
+using System.Linq;
 
 namespace Encore.DAL.SqlServer
 {
@@ -10,14 +10,18 @@ namespace Encore.DAL.SqlServer
     /// </summary>
     public class BulkImportDataAccess : IBulkImportDataAccess
     {
+        /// <summary>
+        /// The entity's Encore Anywhere (interaction) id; 0 when the entity is not stored.
+        /// </summary>
         public int GetImportEntityEncoreAnywhereID(int companyId, EntityType entityType, string entityId)
         {
-            throw new NotImplementedException();
+            ImportEntityRow row = Database.Current.ImportEntities.FirstOrDefault(e => e.CompanyId == companyId && e.EntityType == entityType && e.EntityId == entityId);
+            return row == null ? 0 : row.EncoreAnywhereId;
         }
 
         public bool IsImportComplianceInteractionComplete(int companyId, string entityId)
         {
-            throw new NotImplementedException();
+            return Database.Current.ImportEntities.Any(e => e.CompanyId == companyId && e.EntityId == entityId && e.ComplianceInteractionComplete);
         }
     }
 }

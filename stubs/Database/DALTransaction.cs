@@ -1,6 +1,5 @@
 // Stand-in for the SQL Server database: a transaction over the in-memory tables: a snapshot restored on rollback.
 using Encore.SqlServer.Contract;
-using System;
 
 namespace Encore.DAL.SqlServer
 {
@@ -11,22 +10,31 @@ namespace Encore.DAL.SqlServer
     {
         public void BeginTransaction()
         {
-            throw new NotImplementedException();
+            Database.Snapshot = Database.Current.Copy();
         }
 
         public void CommitTransaction()
         {
-            throw new NotImplementedException();
+            Database.Snapshot = null;
         }
 
+        /// <summary>
+        /// Restores the snapshot; without an open transaction (never begun, or already committed) nothing changes.
+        /// Ids handed out since the snapshot are not handed out again.
+        /// </summary>
         public void RollbackTransaction()
         {
-            throw new NotImplementedException();
+            if (Database.Snapshot != null)
+            {
+                Database.Snapshot.LastId = Database.Current.LastId;
+                Database.Current = Database.Snapshot;
+                Database.Snapshot = null;
+            }
         }
 
         public int SqlErrorCode
         {
-            get { throw new NotImplementedException(); }
+            get { return 0; }
         }
     }
 }

@@ -16,11 +16,17 @@ namespace Encore.DAL.SqlServer
         }
 
         /// <summary>
+        /// The tables as they were when the open transaction began; null when none is open.
+        /// </summary>
+        public static Tables Snapshot { get; set; }
+
+        /// <summary>
         /// Empties every table; for the tests.
         /// </summary>
         public static void Reset()
         {
             current = new Tables();
+            Snapshot = null;
         }
 
         public static int NextId()

@@ -1,7 +1,9 @@
 // Stand-in for the SQL Server database: reads stored device downloads from the in-memory tables.
 using Encore.DAL.Interface.PatientTherapyData;
 using Encore.DataContainers;
+using Encore.Utilities;
 using System.Collections.Generic;
+using System.Linq;
 using System;
 using Zentevik.Obtedex.TherapyDataContainers.PTD.Periodic;
 using Zentevik.Obtedex.TherapyDataContainers.PTD;
@@ -15,32 +17,83 @@ namespace Encore.DAL.SqlServer
     {
         public KeyValuePair<Guid, int> GetInteractionById(int interactionId)
         {
-            throw new NotImplementedException();
+            InteractionRow interaction = Database.Current.Interactions[interactionId];
+            return new KeyValuePair<Guid, int>(interaction.Guid, interaction.PatientId);
         }
 
         public bool LoadByInteractionID(int interactionId, out PatientTherapyDeviceDataRaw raw)
         {
-            throw new NotImplementedException();
+            DownloadRow row;
+            raw = Database.Current.Downloads.TryGetValue(interactionId, out row) ? ToRaw(row) : null;
+            return raw != null;
         }
 
         public bool LoadByPatientID(int patientId, out IList<PatientTherapyDeviceDataRaw> raws)
         {
-            throw new NotImplementedException();
+            raws = DownloadsOf(patientId).Select(ToRaw).ToList();
+            return true;
         }
 
+        /// <summary>
+        /// The downloads whose local session range overlaps [start, end].
+        /// </summary>
         public bool LoadByTimeSpan(int patientId, DateTime start, DateTime end, ref IList<PatientTherapyDeviceDataRaw> raws)
         {
-            throw new NotImplementedException();
+            raws = Overlapping(patientId, start, end).Select(ToRaw).ToList();
+            return true;
         }
 
+        /// <summary>
+        /// The downloads whose local session range overlaps [start, end], and the UTC session range of each.
+        /// </summary>
         public bool LoadByTimeSpan(int patientId, DateTime start, DateTime end, ref IList<PatientTherapyDeviceDataRaw> raws, ref IList<DownloadDateRange> downloadDateRanges)
         {
-            throw new NotImplementedException();
+            List<DownloadRow> rows = Overlapping(patientId, start, end);
+            raws = rows.Select(ToRaw).ToList();
+            downloadDateRanges = rows.Select(r => ToUtcRange(r, Database.Current.Patients[patientId].TimeZoneOffset)).ToList();
+            return true;
         }
 
         public void GetAllWaveformChannels(int interactionId, List<uint> sessionIds, ref IDictionary<uint, List<Channel>> channels)
         {
-            throw new NotImplementedException();
+            channels = Database.Current.WaveformChannels
+                .Where(w => w.InteractionId == interactionId && sessionIds.Contains(w.SessionId))
+                .ToDictionary(w => w.SessionId, w => new List<Channel>(w.Channels));
+        }
+
+        /// <summary>
+        /// A download's local session range as a UTC DownloadDateRange.
+        /// </summary>
+        internal static DownloadDateRange ToUtcRange(DownloadRow row, double tzOffset)
+        {
+            return new DownloadDateRange { StartDate = row.StartRange.ToUTCTime(tzOffset), EndDate = row.EndRange.ToUTCTime(tzOffset) };
+        }
+
+        private static IEnumerable<DownloadRow> DownloadsOf(int patientId)
+        {
+            return Database.Current.Downloads.Values.Where(d => d.PatientId == patientId).OrderBy(d => d.InteractionId);
+        }
+
+        private static List<DownloadRow> Overlapping(int patientId, DateTime start, DateTime end)
+        {
+            return DownloadsOf(patientId).Where(d => d.StartRange <= end && d.EndRange >= start).ToList();
+        }
+
+        private static PatientTherapyDeviceDataRaw ToRaw(DownloadRow row)
+        {
+            return new PatientTherapyDeviceDataRaw
+            {
+                StoredTherapyDataType = row.StoredType,
+                PTD = row.PTD,
+                DownloadIsSuspect = row.IsSuspect,
+                RawTherapyData = row.RawData,
+                InteractionID = row.InteractionId,
+                TransportType = row.TransportType,
+                SerialNumber = row.SerialNumber,
+                ModelNumber = row.ModelNumber,
+                DeviceFirmwareVersion = row.DeviceFirmwareVersion,
+                ModemEncoreID = row.ModemEncoreId
+            };
         }
     }
 }

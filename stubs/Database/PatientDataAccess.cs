@@ -11,7 +11,7 @@ namespace Encore.DAL.SqlServer
     {
         public Guid GetPatientGUIDByID(int patientId)
         {
-            throw new NotImplementedException();
+            return Database.Current.Patients[patientId].Guid;
         }
     }
 }
