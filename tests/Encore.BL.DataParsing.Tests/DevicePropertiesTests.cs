@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Encore.BL.DataParsing;
+using Encore.DAL.SqlServer;
 using Encore.DataContainers;
+using Encore.Exception;
 using Encore.MediaController.Common;
+using Zentevik.Obtedex.TherapyDataContainers.Base;
 using Xunit;
 
 namespace Encore.BL.DataParsing.Tests
@@ -72,6 +74,37 @@ namespace Encore.BL.DataParsing.Tests
             DateTime expiration;
 
             Assert.False(DataStore.ExtractDeviceProperties(properties, "SN1", "M1", "FW1", out status, out expiration));
+        }
+
+        [Fact]
+        public void InsertDeviceProperties_StoresStatusAndBiLevelExpiration()
+        {
+            Tables tables = Host.Start();
+            Dictionary<DevicePropertyNames, string> state = new Dictionary<DevicePropertyNames, string>();
+            foreach (KeyValuePair<MCDevicePropertyNames, string> property in TrialProperties())
+            {
+                state.Add((DevicePropertyNames)Enum.Parse(typeof(DevicePropertyNames), property.Key.ToString()), property.Value);
+            }
+
+            Assert.True(DataStore.InsertDeviceProperties(state, Host.PatientId, "SN1", "M1", "FW1"));
+
+            Assert.Equal("SN1", Assert.Single(tables.DeviceStatuses).DeviceSN);
+            Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20), tables.BiLevelTrialExpirations[Host.PatientId]);
+        }
+
+        [Fact]
+        public void InsertDeviceProperties_UnknownNameOrBadValue_StoresNothing()
+        {
+            Tables tables = Host.Start();
+            Dictionary<MCDevicePropertyNames, string> properties = TrialProperties();
+            properties[MCDevicePropertyNames.AutoTrialRxDaysIssued] = "many";
+            Dictionary<DevicePropertyNames, string> unknown = new Dictionary<DevicePropertyNames, string> { { (DevicePropertyNames)99, "1" } };
+
+            Assert.False(DataStore.InsertDeviceProperties(properties, Host.PatientId, "SN1", "M1", "FW1"));
+            Assert.Throws<EncoreNetException>(() => DataStore.InsertDeviceProperties(unknown, Host.PatientId, "SN1", "M1", "FW1"));
+
+            Assert.Empty(tables.DeviceStatuses);
+            Assert.Empty(tables.BiLevelTrialExpirations);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
@@ -35,6 +36,26 @@ namespace Encore.BL.DataParsing.Tests
         public static byte[] Ascii(params string[] lines)
         {
             return Encoding.ASCII.GetBytes(string.Join("\n", lines));
+        }
+
+        /// <summary>
+        /// A smart card with one session a night at 22:00 from the first night on, each of the given mask-on seconds.
+        /// </summary>
+        public static byte[] Card(DateTime firstNight, params int[] maskOnSeconds)
+        {
+            List<string> lines = new List<string> { "SC0 SN1001 M500 SleepDevice" };
+            for (int i = 0; i < maskOnSeconds.Length; i++)
+            {
+                lines.Add(CardSession(firstNight.AddDays(i).AddHours(22).ToString("yyyy-MM-dd'T'HH:mm"), maskOnSeconds[i], maskOnSeconds[i]));
+            }
+            return Ascii(lines.ToArray());
+        }
+
+        public static int Import(byte[] card)
+        {
+            int interactionId;
+            DataStore.InsertSmartCardData(card, PatientId, out interactionId);
+            return interactionId;
         }
 
         /// <summary>
