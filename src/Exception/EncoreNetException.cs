@@ -15,9 +15,6 @@ namespace Encore.Exception
         public EncoreNetException(string message, System.Exception innerException, Type sourceType)
             : base(message, innerException)
         {
-            SourceType = sourceType;
         }
-
-        public Type SourceType { get; private set; }
     }
 }

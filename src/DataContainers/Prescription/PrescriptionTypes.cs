@@ -7,7 +7,6 @@ namespace Encore.DataContainers.Prescription
     {
         CPAP,
         APAP,
-        APAPTrial,
-        BiLevel
+        APAPTrial
     }
 }

@@ -5,7 +5,6 @@ namespace Encore.EDI.DataContainers
     /// </summary>
     public enum EntityType
     {
-        Patient,
         Compliance
     }
 }
