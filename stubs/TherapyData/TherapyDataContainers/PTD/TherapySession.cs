@@ -21,5 +21,10 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PTD
         public Dictionary<string, string> Prescription { get; set; } = new Dictionary<string, string>();
 
         public bool HasPeriodicData { get; set; }
+
+        public DateTime EndTime
+        {
+            get { return StartTime.AddSeconds(Math.Max(MaskOnSeconds, BlowerSeconds)); }
+        }
     }
 }

@@ -77,7 +77,7 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
             if (ptd.Sessions.Count > 0)
             {
                 ptd.StartRange = ptd.Sessions.Sessions.Keys[0];
-                ptd.EndRange = ptd.Sessions.Max(s => s.StartTime.AddSeconds(Math.Max(s.MaskOnSeconds, s.BlowerSeconds)));
+                ptd.EndRange = ptd.Sessions.Max(s => s.EndTime);
             }
             return download;
         }

@@ -49,7 +49,7 @@ namespace Zentevik.Obtedex.TherapySummarization.Main
                         Prescription = new Dictionary<string, string>(session.Prescription),
                         DataSource = session.DataSource,
                         StartTime = session.StartTime,
-                        EndTime = session.StartTime.AddSeconds(Math.Max(session.MaskOnSeconds, session.BlowerSeconds)),
+                        EndTime = session.EndTime,
                         MaskOnSeconds = session.MaskOnSeconds,
                         BlowerSeconds = session.BlowerSeconds
                     };
