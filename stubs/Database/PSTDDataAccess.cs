@@ -97,8 +97,8 @@ namespace Encore.DAL.SqlServer
         }
 
         /// <summary>
-        /// pstd: the stored days in [start, end] and the stored sessions of those days; downloadRanges: the UTC
-        /// session range of each download whose local session range overlaps [start, end + 1 day). flag is unused.
+        /// pstd: the stored days in [start, end] and the stored sessions of those days; downloadRanges: the UTC session range
+        /// of each download whose local session range meets [start + start-of-day hour, end + 1 day + start-of-day hour). flag is unused.
         /// </summary>
         public bool LoadByDateRange(int patientId, DateTime start, DateTime end, int startOfDayHour, double tzOffset, ref PatientSummarizedTherapyData pstd, ref IList<DownloadDateRange> downloadRanges, bool flag)
         {
@@ -117,7 +117,7 @@ namespace Encore.DAL.SqlServer
                 }
             }
             downloadRanges = tables.Downloads.Values
-                .Where(d => d.PatientId == patientId && d.StartRange < end.AddDays(1) && d.EndRange >= start)
+                .Where(d => d.PatientId == patientId && d.StartRange < end.AddDays(1).AddHours(startOfDayHour) && d.EndRange >= start.AddHours(startOfDayHour))
                 .OrderBy(d => d.InteractionId)
                 .Select(d => PTDDataAccess.ToUtcRange(d, tzOffset))
                 .ToList();

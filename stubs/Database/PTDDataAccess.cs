@@ -15,10 +15,13 @@ namespace Encore.DAL.SqlServer
     /// </summary>
     public class PTDDataAccess : IPTDDataAccess
     {
+        /// <summary>
+        /// The interaction's GUID and patient id; (Guid.Empty, 0) for an unknown interaction.
+        /// </summary>
         public KeyValuePair<Guid, int> GetInteractionById(int interactionId)
         {
-            InteractionRow interaction = Database.Current.Interactions[interactionId];
-            return new KeyValuePair<Guid, int>(interaction.Guid, interaction.PatientId);
+            InteractionRow interaction;
+            return Database.Current.Interactions.TryGetValue(interactionId, out interaction) ? new KeyValuePair<Guid, int>(interaction.Guid, interaction.PatientId) : new KeyValuePair<Guid, int>(Guid.Empty, 0);
         }
 
         public bool LoadByInteractionID(int interactionId, out PatientTherapyDeviceDataRaw raw)
@@ -35,7 +38,7 @@ namespace Encore.DAL.SqlServer
         }
 
         /// <summary>
-        /// The downloads whose local session range overlaps [start, end].
+        /// The downloads whose local session range meets [start, end.Date + 1 day + start-of-day hour): end is a therapy day.
         /// </summary>
         public bool LoadByTimeSpan(int patientId, DateTime start, DateTime end, ref IList<PatientTherapyDeviceDataRaw> raws)
         {
@@ -44,7 +47,7 @@ namespace Encore.DAL.SqlServer
         }
 
         /// <summary>
-        /// The downloads whose local session range overlaps [start, end], and the UTC session range of each.
+        /// The downloads whose local session range meets [start, end.Date + 1 day + start-of-day hour), and the UTC session range of each.
         /// </summary>
         public bool LoadByTimeSpan(int patientId, DateTime start, DateTime end, ref IList<PatientTherapyDeviceDataRaw> raws, ref IList<DownloadDateRange> downloadDateRanges)
         {
@@ -76,7 +79,9 @@ namespace Encore.DAL.SqlServer
 
         private static List<DownloadRow> Overlapping(int patientId, DateTime start, DateTime end)
         {
-            return DownloadsOf(patientId).Where(d => d.StartRange <= end && d.EndRange >= start).ToList();
+            PatientRow patient;
+            DateTime windowEnd = end.Date.AddDays(1).AddHours(Database.Current.Patients.TryGetValue(patientId, out patient) ? patient.StartOfDayHour : 0);
+            return DownloadsOf(patientId).Where(d => d.StartRange < windowEnd && d.EndRange >= start).ToList();
         }
 
         private static PatientTherapyDeviceDataRaw ToRaw(DownloadRow row)

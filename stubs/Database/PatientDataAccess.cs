@@ -9,9 +9,13 @@ namespace Encore.DAL.SqlServer
     /// </summary>
     public class PatientDataAccess : IPatientDataAccess
     {
+        /// <summary>
+        /// The patient's GUID; Guid.Empty for an unknown patient.
+        /// </summary>
         public Guid GetPatientGUIDByID(int patientId)
         {
-            return Database.Current.Patients[patientId].Guid;
+            PatientRow patient;
+            return Database.Current.Patients.TryGetValue(patientId, out patient) ? patient.Guid : Guid.Empty;
         }
     }
 }

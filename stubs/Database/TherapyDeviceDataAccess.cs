@@ -32,8 +32,9 @@ namespace Encore.DAL.SqlServer
         }
 
         /// <summary>
-        /// Stores the download under a new interaction (its id and GUID are set on dl and dl.PTD): the raw row, the
-        /// waveform channels, the summarized days and sessions and the health stats. False, storing nothing, for an unknown patient.
+        /// Stores the download under its interaction, a new one when dl has no id and a new GUID when it has none (both are
+        /// set on dl and dl.PTD): the raw row, the waveform channels, the summarized days and sessions and the health stats.
+        /// False, storing nothing, for an unknown patient.
         /// </summary>
         public bool InsertTherapyDeviceData(int companyId, DownloadInfo dl, PatientSummarizedTherapyData pstd, byte[] rawTherapyData, StoredTherapyDataTypes dataType, SortedList<DateTime, HealthStats> healthStats)
         {
@@ -43,8 +44,8 @@ namespace Encore.DAL.SqlServer
                 return false;
             }
             PatientTherapyDeviceData ptd = dl.PTD;
-            dl.InteractionId = Database.NextId();
-            dl.InteractionGuid = Guid.NewGuid();
+            dl.InteractionId = dl.InteractionId > 0 ? dl.InteractionId : Database.NextId();
+            dl.InteractionGuid = dl.InteractionGuid != Guid.Empty ? dl.InteractionGuid : Guid.NewGuid();
             ptd.DownloadInteractionID = dl.InteractionId;
             tables.Interactions[dl.InteractionId] = new InteractionRow(dl.InteractionId, dl.InteractionGuid, dl.PatientId, companyId, DateTime.UtcNow);
             tables.Downloads[dl.InteractionId] = new DownloadRow(dl.InteractionId, dl.PatientId, dataType, rawTherapyData,

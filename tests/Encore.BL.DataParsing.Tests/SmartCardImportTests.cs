@@ -52,6 +52,19 @@ namespace Encore.BL.DataParsing.Tests
             Assert.Empty(DataStore.GetInvalidSmartCardsByCompany(Host.CompanyId, DateTime.UtcNow.AddDays(1), null));
         }
 
+        [Fact]
+        public void InsertSmartCardData_CardWithoutSessions_StoresQuestionnaireOrOldDataReason()
+        {
+            Tables tables = Host.Start();
+            int interactionId;
+
+            Assert.Equal(DeviceDataUploadStatus.SuccessfulWithTherapyData, DataStore.InsertSmartCardData(Host.Ascii("SC0 SN1001 M500 SleepDevice", "Q FOSQ 2024-03-05 3,4,2"), Host.PatientId, out interactionId));
+            Assert.Equal(3.0, Assert.Single(tables.QuestionnaireScores).Score);
+
+            Assert.Equal(DeviceDataUploadStatus.Successful, DataStore.InsertSmartCardData(Host.Ascii("SC0 SN1001 M500 SleepDevice"), Host.PatientId, out interactionId));
+            Assert.Equal(InvalidSmartcardFormatException.SmartCardDownloadFailureReasons.AttemptedToLoadOldData, Assert.Single(DataStore.GetInvalidSmartCardsByCompany(Host.CompanyId, null, null)).FailureReason);
+        }
+
         [Theory]
         [InlineData("not a card", InvalidSmartcardFormatException.SmartCardDownloadFailureReasons.UndefinedParsingError)]
         [InlineData("SC0 SN1 M1 Ventilator\nS 2024-03-01T22:00 10 10 1", InvalidSmartcardFormatException.SmartCardDownloadFailureReasons.AllDataCorrupted)]

@@ -80,7 +80,8 @@ namespace Encore.BL.DataParsing.Tests
         public void Recalculate_RebuildsSummariesFromStoredDownloads()
         {
             Host.Start();
-            Host.Import(Host.Card(new DateTime(2024, 3, 1), 25200, 21600));
+            Host.Import(Host.Card(new DateTime(2024, 3, 1), 25200));
+            Host.Import(Host.Ascii("SC0 SN1001 M500 SleepDevice", Host.CardSession("2024-03-03T01:00", 21600, 21600)));
             Database.Current.HealthStats.Clear();
             Database.Current.SummarizedDays.Clear();
             RecalculationErrorStatus status;

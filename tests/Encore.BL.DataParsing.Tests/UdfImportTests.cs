@@ -68,7 +68,7 @@ namespace Encore.BL.DataParsing.Tests
             tables.MessageInteractions[Host.PatientId] = before;
             int interactionId;
 
-            Import(TransportTypes.WirelessMSIR, Host.PatientId, Host.Ascii(Header, Session7, Clear), out interactionId);
+            Assert.Equal(DeviceDataUploadStatus.SuccessfulWithNoData, Import(TransportTypes.WirelessMSIR, Host.PatientId, Host.Ascii(Header, Clear), out interactionId));
 
             MessageInteraction after = tables.MessageInteractions[Host.PatientId];
             Assert.Equal(new DateTime(2024, 4, 11, 8, 0, 0), after.DeliveryStateTime);

@@ -53,6 +53,11 @@ namespace Encore.BL.DataParsing.Tests
             Assert.Equal(EntityGuid, entityId);
             Assert.False(timeout);
             Assert.Equal(storedDownloads, DataStore.GetTherapyDataInteractionsByPatient(Host.PatientId, null, null).Count);
+            Assert.Equal(42, interactionId);
+            PatientTherapyDeviceDataRaw raw;
+            Assert.Equal(!complete, DataStore.GetRawTherapyDataForInteractionID(interactionId, out raw));
+            PatientTherapyDeviceData ptd;
+            Assert.Equal(!complete, DataStore.GetPTDForInteractionID(interactionId, out ptd));
         }
 
         [Fact]
