@@ -774,10 +774,8 @@ namespace Encore.BL.DataParsing
             dalTransaction.BeginTransaction();
             try
             {
-                // Both the summaries and the aggregate data are deleted first, so the aggregation
-                // is rebuilt only from the full set of downloads; the deletes are undone if the
-                // transaction rolls back.
-                PSTDDataAccess.DeletePSTDByPatient(patientId);
+                // The aggregate data is deleted first, so the aggregation is rebuilt only from the
+                // full set of downloads; the delete is undone if the transaction rolls back.
                 PSTDDataAccess.DeleteAggregateDastaByPatient(patientId);
 
                 int patientStartOfDayHour;
@@ -788,8 +786,8 @@ namespace Encore.BL.DataParsing
                 if (summarizationReturnStatus.Status == PSTD.PTDSummarizationStatus.Success)
                 {
                     Zentevik.Obtedex.TherapyDataContainers.PSTD.PatientSummarizedTherapyData pstd = summarizationReturnStatus.PSTD;
-                    // Only the aggregate data is written from the new summary; the deleted
-                    // summaries themselves are not saved again in this method.
+                    // Only the aggregate data is written from the new summary; the stored
+                    // summaries are left as they are.
                     if (!PSTDDataAccess.UpdateAggregateData(patientId, ((PSTD.V4.PatientSummarizedTherapyDataV4)pstd).SummarizedDays))
                     {
                         success = false;
@@ -918,7 +916,7 @@ namespace Encore.BL.DataParsing
                 case Zentevik.Obtedex.TherapyDataContainers.QuestionnaireTypes.FOSQ:
                     return Encore.DataContainers.QuestionnaireTypes.FOSQ;
                 case Zentevik.Obtedex.TherapyDataContainers.QuestionnaireTypes.ShortFOSQ:
-                    return Encore.DataContainers.QuestionnaireTypes.FOSQ;
+                    return Encore.DataContainers.QuestionnaireTypes.ShortFOSQ;
                 default:
                     throw new Encore.Exception.EncoreNetException("Unexpected Questionnaire type");
             }

@@ -276,7 +276,7 @@ namespace Encore.BL.DataParsing
                         // Raw data loaded by time span can reach past the request, so days and
                         // sessions outside it are dropped before the save. This keeps stored
                         // summaries outside the request from being overwritten.
-                        RemoveDataOutsideRequestPeriod(start, end, pstd);
+                        RemoveDataOutsideRequestPeriod(start, end, startOfDayHour, pstd);
 
                         //Some days will have been summarized because of sessions in summarized sessions but sessions in previous days now there is no need to re-summarize.
                         SortedList<DateTime, HealthStats> summarizedPeriodHealthStats = new SortedList<DateTime, HealthStats>();
@@ -687,7 +687,7 @@ namespace Encore.BL.DataParsing
 
         #region Private Methods
 
-        private static void RemoveDataOutsideRequestPeriod(DateTime start, DateTime end, PatientSummarizedTherapyData pstd)
+        private static void RemoveDataOutsideRequestPeriod(DateTime start, DateTime end, int startOfDayHour, PatientSummarizedTherapyData pstd)
         {
             // Both loops walk backwards by index, so that removing an item does not shift the
             // entries not yet visited.
@@ -702,10 +702,11 @@ namespace Encore.BL.DataParsing
 
             for (int j = pstd.SummarizedSessions.Count - 1; j >= 0; j--)
             {
-                // A session is kept if it overlaps the span from midnight of start through the end
-                // of the end date. For example, with an end of the 5th, a session starting at
-                // 23:00 on the 5th is kept, and one starting at 00:00 on the 6th is dropped.
-                if (pstd.SummarizedSessions.Values[j].Information.StartTime >= end.Date.AddDays(1) || pstd.SummarizedSessions.Values[j].Information.EndTime <= start.Date)
+                // A session is kept if it overlaps the therapy days from start through end, each
+                // beginning at the start-of-day hour. For example, with an end of the 5th and a
+                // start-of-day hour of 12, a session starting at 02:00 on the 6th is kept, and one
+                // starting at 12:00 on the 6th is dropped.
+                if (pstd.SummarizedSessions.Values[j].Information.StartTime >= end.Date.AddDays(1).AddHours(startOfDayHour) || pstd.SummarizedSessions.Values[j].Information.EndTime <= start.Date.AddHours(startOfDayHour))
                 {
                     pstd.RemoveSummarizedSession(pstd.SummarizedSessions.Values[j].Information.StartTime);
                 }

@@ -135,6 +135,22 @@ namespace Encore.BL.DataParsing.Tests
         }
 
         [Fact]
+        public void GetPSTD_Resummary_KeepsTheSessionsOfTheTherapyDays()
+        {
+            Tables tables = Host.Start();
+            Host.Import(Host.Ascii("SC0 SN1001 M500 SleepDevice", Host.CardSession("2024-03-03T01:00", 18000, 18000), Host.CardSession("2024-03-03T22:00", 7200, 7200)));
+            tables.SummarizedDays.Clear();
+            tables.SummarizedSessions.Clear();
+
+            PatientSummarizedTherapyData pstd = SummarizedTherapyDataRetriever.GetPSTD(Host.PatientId, FirstNight.AddDays(1), FirstNight.AddDays(1));
+            Assert.Equal(new[] { FirstNight.AddDays(1) }, pstd.SummarizedDays.Keys);
+            Assert.Equal(new[] { new DateTime(2024, 3, 3, 1, 0, 0) }, pstd.SummarizedSessions.Keys);
+
+            pstd = SummarizedTherapyDataRetriever.GetPSTD(Host.PatientId, FirstNight.AddDays(2), FirstNight.AddDays(2));
+            Assert.Equal(new[] { new DateTime(2024, 3, 3, 22, 0, 0) }, pstd.SummarizedSessions.Keys);
+        }
+
+        [Fact]
         public void ProcessReferralPatientData_SummarizesWithoutStoring()
         {
             Tables tables = Host.Start();

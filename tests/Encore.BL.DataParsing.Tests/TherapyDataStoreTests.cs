@@ -35,17 +35,18 @@ namespace Encore.BL.DataParsing.Tests
         public void InsertTherapyDeviceData_StoresSummariesScoresQuestionnairesAndNotifies()
         {
             Tables tables = Host.Start();
-            DownloadInfo dl = Download("Q FOSQ 2024-03-05 3,4,2");
+            DownloadInfo dl = Download("Q FOSQ 2024-03-05 3,4,2", "Q ShortFOSQ 2024-03-05 1,2");
 
             Assert.True(Insert(dl));
 
             Assert.Equal(2, tables.HealthStats.Count);
             Assert.Equal(new ScoreRow(100, 2, null, Host.UserName, Host.CompanyId), tables.Scores[Host.PatientId]);
-            Assert.Equal(3.0, Assert.Single(tables.QuestionnaireScores).Score);
+            Assert.Equal(new[] { (QuestionnaireTypes.FOSQ, 3.0), (QuestionnaireTypes.ShortFOSQ, 1.5) }, tables.QuestionnaireScores.Select(s => (s.Type, s.Score)));
             NotificationRow received = Assert.Single(tables.Notifications, n => n.Type == NotificationType.DataReceived);
             Assert.Equal(new DateTime(2024, 3, 1), received.FirstDate);
             Assert.Equal(new DateTime(2024, 3, 2), received.LastDate);
             Assert.Single(tables.Notifications, n => n.Type == NotificationType.FosqModified);
+            Assert.Single(tables.Notifications, n => n.Type == NotificationType.ShortFosqModified);
             Assert.Equal(dl.InteractionGuid, Assert.Single(tables.PublishedEvents).InteractionGuid);
             Assert.Equal(Host.PatientGuid, tables.PublishedEvents[0].PatientGuid);
         }
@@ -98,6 +99,7 @@ namespace Encore.BL.DataParsing.Tests
             Assert.True(DataStore.RecalculateAggregateDataByPatient(Host.PatientId, out status));
             Assert.Equal(RecalculationErrorStatus.None, status);
             Assert.Equal(2, Database.Current.AggregateData.Count);
+            Assert.Equal(2, SummarizedTherapyDataRetriever.GetHealthStatsForDateRange(Host.PatientId, new DateTime(2024, 3, 1), new DateTime(2024, 3, 2)).Count);
         }
 
         [Fact]
