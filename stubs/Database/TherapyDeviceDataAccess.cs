@@ -55,19 +55,7 @@ namespace Encore.DAL.SqlServer
             {
                 tables.WaveformChannels.Add(new WaveformRow(dl.InteractionId, channels.Key, new List<Channel>(channels.Value)));
             }
-            foreach (KeyValuePair<DateTime, SummarizedDay> day in pstd.SummarizedDays)
-            {
-                tables.SummarizedDays[(dl.PatientId, day.Key)] = day.Value;
-            }
-            foreach (KeyValuePair<DateTime, SummarizedSession> session in pstd.SummarizedSessions)
-            {
-                tables.SummarizedSessions[(dl.PatientId, session.Key)] = session.Value;
-            }
-            foreach (KeyValuePair<DateTime, HealthStats> stats in healthStats)
-            {
-                tables.HealthStats[(dl.PatientId, stats.Key)] = stats.Value;
-            }
-            return true;
+            return new PSTDDataAccess().Save(dl.PatientId, pstd, healthStats);
         }
 
         /// <summary>
