@@ -116,9 +116,7 @@ namespace Encore.DAL.SqlServer
                     }
                 }
             }
-            downloadRanges = tables.Downloads.Values
-                .Where(d => d.PatientId == patientId && d.StartRange < end.AddDays(1).AddHours(startOfDayHour) && d.EndRange >= start.AddHours(startOfDayHour))
-                .OrderBy(d => d.InteractionId)
+            downloadRanges = PTDDataAccess.DownloadsMeeting(patientId, start.AddHours(startOfDayHour), end.AddDays(1).AddHours(startOfDayHour))
                 .Select(d => PTDDataAccess.ToUtcRange(d, tzOffset))
                 .ToList();
             return true;

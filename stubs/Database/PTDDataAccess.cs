@@ -80,8 +80,15 @@ namespace Encore.DAL.SqlServer
         private static List<DownloadRow> Overlapping(int patientId, DateTime start, DateTime end)
         {
             PatientRow patient;
-            DateTime windowEnd = end.Date.AddDays(1).AddHours(Database.Current.Patients.TryGetValue(patientId, out patient) ? patient.StartOfDayHour : 0);
-            return DownloadsOf(patientId).Where(d => d.StartRange < windowEnd && d.EndRange >= start).ToList();
+            return DownloadsMeeting(patientId, start, end.Date.AddDays(1).AddHours(Database.Current.Patients.TryGetValue(patientId, out patient) ? patient.StartOfDayHour : 0));
+        }
+
+        /// <summary>
+        /// The patient's downloads whose local session range meets [from, to), by interaction id.
+        /// </summary>
+        internal static List<DownloadRow> DownloadsMeeting(int patientId, DateTime from, DateTime to)
+        {
+            return DownloadsOf(patientId).Where(d => d.StartRange < to && d.EndRange >= from).ToList();
         }
 
         private static PatientTherapyDeviceDataRaw ToRaw(DownloadRow row)
