@@ -1062,6 +1062,11 @@ namespace Encore.BL.DataParsing
                     {
                         pn.Type = NotificationType.ShortFosqModified;
                     }
+                    else if (questionnaireData.QuestionnaireType == QuestionnaireTypes.ESS || questionnaireData.QuestionnaireType == QuestionnaireTypes.FollowUpForm)
+                    {
+                        // These have no notification type; they are stored without one.
+                        continue;
+                    }
                     else
                     {
                         throw new Encore.Exception.EncoreNetException("Unknown questionnaire type");
@@ -1831,7 +1836,7 @@ namespace Encore.BL.DataParsing
                         }
                         else
                         {
-                            success = true;
+                            success = false;
                             insertTimeOut = false;
                         }
                     }

@@ -205,9 +205,8 @@ namespace Encore.BL.DataParsing
         /// <returns></returns>
         private SortedList<DateTime, float> TrimUsageData(SortedList<DateTime, float> usageData, int maximumUsageDays)
         {
-            // An empty list, or one already holding exactly the wanted number of entries, is
-            // returned as is and not copied.
-            if (usageData.Count == maximumUsageDays || usageData.Count == 0) return usageData;
+            // An empty list is returned as is and not copied.
+            if (usageData.Count == 0) return usageData;
 
             SortedList<DateTime, float> result = new SortedList<DateTime, float>();
 

@@ -177,5 +177,19 @@ namespace Encore.BL.DataParsing.Tests
             calculation.CalculatePatientQuickAndUsageScores(Host.PatientId, "other", TransportTypes.SmartCard, Host.StartOfDayHour, Host.TimeZoneOffset, Host.CompanyId);
             Assert.Equal(new ScoreRow(100, 30, 67, "other", Host.CompanyId), tables.Scores[Host.PatientId]);
         }
+
+        [Fact]
+        public void CalculatePatientQuickAndUsageScores_QuickScoreKeepsToItsOwnDaysAcrossAGap()
+        {
+            Tables tables = Host.Start();
+            Host.Import(Host.Card(FirstNight, Nights(10, 10)));
+            Host.Import(Host.Card(FirstNight.AddDays(20), Nights(20, 10)));
+            tables.EntitySettings.Add(new EntitySettingRow(null, Host.PatientId, "MaximumUsageDays", "40"));
+
+            new PatientQuickAndUsageScoreCalculation().CalculatePatientQuickAndUsageScores(Host.PatientId, TransportTypes.SmartCard);
+
+            // 20 of the 40 fetched days are compliant, 10 of the last 30.
+            Assert.Equal(new ScoreRow(50, 40, 33, Host.UserName, null), tables.Scores[Host.PatientId]);
+        }
     }
 }

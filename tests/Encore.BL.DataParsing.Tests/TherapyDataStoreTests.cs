@@ -35,13 +35,14 @@ namespace Encore.BL.DataParsing.Tests
         public void InsertTherapyDeviceData_StoresSummariesScoresQuestionnairesAndNotifies()
         {
             Tables tables = Host.Start();
-            DownloadInfo dl = Download("Q FOSQ 2024-03-05 3,4,2", "Q ShortFOSQ 2024-03-05 1,2");
+            DownloadInfo dl = Download("Q FOSQ 2024-03-05 3,4,2", "Q ShortFOSQ 2024-03-05 1,2", "Q ESS 2024-03-05 1,2,0,3", "Q FollowUp 2024-03-05 1");
 
             Assert.True(Insert(dl));
 
             Assert.Equal(2, tables.HealthStats.Count);
             Assert.Equal(new ScoreRow(100, 2, null, Host.UserName, Host.CompanyId), tables.Scores[Host.PatientId]);
-            Assert.Equal(new[] { (QuestionnaireTypes.FOSQ, 3.0), (QuestionnaireTypes.ShortFOSQ, 1.5) }, tables.QuestionnaireScores.Select(s => (s.Type, s.Score)));
+            Assert.Equal(4, tables.Questionnaires.Count);
+            Assert.Equal(new[] { (QuestionnaireTypes.FOSQ, 3.0), (QuestionnaireTypes.ShortFOSQ, 1.5), (QuestionnaireTypes.ESS, 6.0) }, tables.QuestionnaireScores.Select(s => (s.Type, s.Score)));
             NotificationRow received = Assert.Single(tables.Notifications, n => n.Type == NotificationType.DataReceived);
             Assert.Equal(new DateTime(2024, 3, 1), received.FirstDate);
             Assert.Equal(new DateTime(2024, 3, 2), received.LastDate);
@@ -64,17 +65,18 @@ namespace Encore.BL.DataParsing.Tests
         }
 
         [Fact]
-        public void InsertTherapyDeviceData_FailingQuestionnaire_RollsEverythingBack()
+        public void InsertTherapyDeviceData_FailureAfterTheDownloadIsStored_RollsEverythingBack()
         {
             Tables tables = Host.Start();
+            // The scores are calculated after the download is stored; an unreadable setting makes them throw.
+            tables.EntitySettings.Add(new EntitySettingRow(null, Host.PatientId, "MinimumUsageHours", "four"));
 
-            // An ESS questionnaire has no notification type, so its notification throws.
-            Assert.False(Insert(Download("Q ESS 2024-03-05 1,2,0,3")));
+            Assert.False(Insert(Download()));
 
             Assert.Empty(Database.Current.Interactions);
+            Assert.Empty(Database.Current.Downloads);
+            Assert.Empty(Database.Current.SummarizedDays);
             Assert.Empty(Database.Current.HealthStats);
-            Assert.Empty(Database.Current.QuestionnaireScores);
-            Assert.Empty(Database.Current.Notifications);
         }
 
         [Fact]

@@ -61,6 +61,19 @@ namespace Encore.BL.DataParsing.Tests
         }
 
         [Fact]
+        public void InsertXMLTherapyDeviceData_BulkImport_UnreadableStoredDownload_Fails()
+        {
+            Host.Start().ImportEntities.Add(new ImportEntityRow(Host.CompanyId, EntityType.Compliance, EntityGuid, 42, false));
+            int interactionId;
+            DataStore.InsertXMLTherapyDeviceData(Compliance(), Host.PatientId, out interactionId);
+            Database.Current.Downloads[interactionId] = Database.Current.Downloads[interactionId] with { RawData = Host.Ascii("<EDI_Import>") };
+            string entityId;
+            bool timeout;
+
+            Assert.False(DataStore.InsertXMLTherapyDeviceData(Host.CompanyId, Compliance(), Host.PatientId, out interactionId, out entityId, out timeout));
+        }
+
+        [Fact]
         public void InsertEDITherapyDeviceData_StoresPlainTherapyData()
         {
             Host.Start();
