@@ -460,10 +460,10 @@ namespace Encore.BL.DataParsing
                             {
 
                                 deviceRxObject.Data = PrescriptionConverter.ConvertUDFRxToEncoreRx(dl.PatientId, dl.PTD, patientRx, timeZoneOffset);
-                                deviceRxObject.Data.DownloadInteractionID = dl.InteractionId;
 
                                 if (deviceRxObject.Data != null)
                                 {
+                                    deviceRxObject.Data.DownloadInteractionID = dl.InteractionId;
                                     // CompareTo is used to skip saving when the converted
                                     // prescription equals the current one; a result of 1 is also
                                     // the condition for the change notification below.

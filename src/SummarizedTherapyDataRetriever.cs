@@ -268,9 +268,13 @@ namespace Encore.BL.DataParsing
                         //This overwrites everything that happened during a load by date range.
                        pstd = new PatientSummarizedTherapyData();
 
-                        // If summarization does not succeed, its status is not checked here.
-                        // Whatever PSTD it returns is trimmed, saved and returned.
+                        // A status other than Success throws, so nothing is trimmed, saved or
+                        // returned from a partial summary.
                         var summarizationReturnStatus = TherapyDataSummarization.Summarize(tzOffset, startOfDayHour, processedPtds);
+                        if (summarizationReturnStatus.Status != PTDSummarizationStatus.Success)
+                        {
+                            throw new EncoreNetException("Unable to summarize Patient Therapy Data for patient ID : " + patientID);
+                        }
                         pstd = summarizationReturnStatus.PSTD;
                         
                         // Raw data loaded by time span can reach past the request, so days and
@@ -420,12 +424,12 @@ namespace Encore.BL.DataParsing
 
                     foreach (SummarizedDay day in pst.SummarizedDays.Values)
                     {
-                        // Stats already returned by the data layer are kept. Only days it lacked
-                        // are filled in from the new summary.
-                        if (!dateHealthStats.ContainsKey(day.Day))
+                        // Stats the data layer returned for days that were not stale are kept. Stale
+                        // days and days it lacked are filled in from the new summary.
+                        if (!dateHealthStats.ContainsKey(day.Day) || datesNeedingRecalc.Contains(day.Day))
                         {
                            HealthStats stats = SummarizedTherapyDataMerger.GetHealthStatsForDay(day);
-                           dateHealthStats.Add(day.Day, stats);
+                           dateHealthStats[day.Day] = stats;
                         }
                     }
                 }
