@@ -1146,10 +1146,10 @@ namespace Encore.BL.DataParsing
                         dl.PatientId = patientId;
                         // Step 4: Store.
                         int companyId = GetCompanyIDWithPatientId(patientId);
-                        bool detectedAutoTrialEnd = false;
+                        bool detectedMachineClear = false;
                         // The raw card image is stored with the download; both newDataInsert and
                         // storeErrorDataAndDeviceDiagnostics are true for smart cards.
-                        bool inserted = DataStore.InsertTherapyDeviceData(companyId, dl, true, true, data, StoredTherapyDataTypes.smartCardCDB, out detectedAutoTrialEnd);
+                        bool inserted = DataStore.InsertTherapyDeviceData(companyId, dl, true, true, data, StoredTherapyDataTypes.smartCardCDB, out detectedMachineClear);
                         interactionID = tdd.DownloadInteractionID;
                         // A failed insert is reported as ErrorCantMatchPatient with no failure
                         // reason.
@@ -2879,8 +2879,8 @@ namespace Encore.BL.DataParsing
             // Sort the list descending for latest timestamp
             IList<DateTime> resultsSortDescending = dl.DeviceDiagnostics
                 .Where(d => d.Category == Zentevik.Obtedex.TherapyDataContainers.DeviceDiagnosticCategory.UserEventError && d.Code == 32788)
-                .OrderByDescending(L => L.Timestamp)
-                .Select(O => O.Timestamp)
+                .OrderByDescending(d => d.Timestamp)
+                .Select(d => d.Timestamp)
                 .ToList();
 
             if (resultsSortDescending.Count > 0)

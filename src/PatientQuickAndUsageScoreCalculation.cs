@@ -264,7 +264,7 @@ namespace Encore.BL.DataParsing
                 int? value = 0;
                 lastUsageFileDate = (from u in usage select u.Key).Last();
 
-                bool debug = false;
+                bool wholeWindowCounted = false;
 
                 // When the first usage date differs from the first kept key, older records exist
                 // beyond the window, so the denominator becomes the whole window rather than the
@@ -278,7 +278,7 @@ namespace Encore.BL.DataParsing
                     {
                         if (totalDays != null)
                            totalDays += (int)tempTotalDays.Value.Days;
-                        debug = true;
+                        wholeWindowCounted = true;
                     }
                 }
 
@@ -293,7 +293,7 @@ namespace Encore.BL.DataParsing
 
                     // With the full-window count set above, the loop must not add to totalDays
                     // again; otherwise each day would be counted twice.
-                    if (!debug)
+                    if (!wholeWindowCounted)
                     {
                         totalDays++;
                     }

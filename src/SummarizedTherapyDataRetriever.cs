@@ -34,8 +34,8 @@ namespace Encore.BL.DataParsing
                 PatientTherapyDeviceDataRaw ptd;
                 // The data access implementation is resolved by name from the DI container. An
                 // unknown name or wrong type fails at runtime and is wrapped by the catch below.
-                IPTDDataAccess IPTDDataAccessRoute = (IPTDDataAccess)DIContext.GetObject("PTDDataAccess");
-                bool status = IPTDDataAccessRoute.LoadByInteractionID(interactionID, out ptd);
+                IPTDDataAccess ptdDataAccess = (IPTDDataAccess)DIContext.GetObject("PTDDataAccess");
+                bool status = ptdDataAccess.LoadByInteractionID(interactionID, out ptd);
                 
                 if (!status)
                 {
@@ -90,19 +90,19 @@ namespace Encore.BL.DataParsing
 
             try
             {
-                IPSTDDataAccess IPSTDDataAccessRoute = (IPSTDDataAccess)DIContext.GetObject("PSTDDataAccess");
+                IPSTDDataAccess pstdDataAccess = (IPSTDDataAccess)DIContext.GetObject("PSTDDataAccess");
                 // Loading yields both the stored summary and the download ranges that touched the
                 // period. Both are filled before the checks below use them.
-                bool loadSuccess = IPSTDDataAccessRoute.LoadByDateRange(patientID, start, end, startOfDayHour, tzOffset, ref pstd, ref downloadRanges, false);
+                bool loadSuccess = pstdDataAccess.LoadByDateRange(patientID, start, end, startOfDayHour, tzOffset, ref pstd, ref downloadRanges, false);
                 
                 if (!loadSuccess)
                 {
                     throw new EncoreNetException("Unable to populate PSTD by date range. Patient ID : " + patientID + " Start Date : " + start.ToString() + " End Date : " + end.ToString() );
                 }
 
-                bool successfullySummarized = false;
+                bool resummaryRequired = false;
 
-                // A true value of successfullySummarized in this method means the stored summary
+                // A true value of resummaryRequired in this method means the stored summary
                 // is not enough and the raw device data must be reloaded and summarized again.
                 // Each check below only ever sets it to true and then breaks out of its loops.
                 if (pstd.SummarizedDays.Count > 0 && downloadRanges.Count > 0)
@@ -128,19 +128,19 @@ namespace Encore.BL.DataParsing
                                 // summarized day calls for a re-summary.
                                 if (pstd.SummarizedDays.TryGetValue(iterationDate, out day) == false)
                                 {
-                                    successfullySummarized = true;
+                                    resummaryRequired = true;
                                     break;
                                 }
                             }
                         }
                        
-                        if (successfullySummarized)
+                        if (resummaryRequired)
                         {
                             break;
                         }
                     }
 
-                    if (successfullySummarized == false)
+                    if (resummaryRequired == false)
                     {
                         foreach (SummarizedDay day in pstd.SummarizedDays.Values)
                         {
@@ -150,7 +150,7 @@ namespace Encore.BL.DataParsing
                                 //this little check makes sure suspect data return to the UI
                                 if (pstd.SummarizedSessions.Values.FirstOrDefault(s => s.Information.SessionID == daySessionInfo.SessionInfo.SessionID) == null)
                                 {
-                                    successfullySummarized = true;
+                                    resummaryRequired = true;
                                     break;
                                 }
 
@@ -179,18 +179,18 @@ namespace Encore.BL.DataParsing
                                         case Zentevik.Obtedex.TherapyDataContainers.Base.DeviceDataSource.Manual_BiLevel_No_Ramp:
                                             break;
                                         default:
-                                            successfullySummarized = true;
+                                            resummaryRequired = true;
                                             break;
                                     }
 
-                                    if (successfullySummarized)
+                                    if (resummaryRequired)
                                     {
                                         break;
                                     }
                                 }
                             }
 
-                            if (successfullySummarized)
+                            if (resummaryRequired)
                             {
                                 break;
                             }
@@ -203,12 +203,12 @@ namespace Encore.BL.DataParsing
                 //those summarized sessions. In either case the normal data retrieval methods would never return that data.
                 else if (downloadRanges.Count > 0 && pstd.SummarizedDays.Count == 0)
                 {
-                    successfullySummarized = true;
+                    resummaryRequired = true;
                 }
                 // This runs when the day checks found nothing. It also runs when there are no
                 // download ranges, so a PSTD can still be re-summarized because one of its
                 // sessions lacks a prescription.
-                if (successfullySummarized == false)
+                if (resummaryRequired == false)
                 {
                     foreach (SummarizedSession session in pstd.SummarizedSessions.Values)
                     {
@@ -232,11 +232,11 @@ namespace Encore.BL.DataParsing
                                 case Zentevik.Obtedex.TherapyDataContainers.Base.DeviceDataSource.Manual_BiLevel_No_Ramp:
                                     break;
                                 default:
-                                    successfullySummarized = true;
+                                    resummaryRequired = true;
                                     break;
                             }
                             
-                            if (successfullySummarized)
+                            if (resummaryRequired)
                             {
                                 break;
                             }
@@ -248,12 +248,12 @@ namespace Encore.BL.DataParsing
                 // and the loaded pstd is returned as it is, with suspect data still in it.
                 IList<PatientTherapyDeviceDataRaw> rawPtds = new List<PatientTherapyDeviceDataRaw>();
 
-                if (successfullySummarized)
+                if (resummaryRequired)
                 {
-                    IPTDDataAccess IPTDDataAccessRoute = (IPTDDataAccess)DIContext.GetObject("PTDDataAccess");
+                    IPTDDataAccess ptdDataAccess = (IPTDDataAccess)DIContext.GetObject("PTDDataAccess");
                     // The raw load uses the caller's start and end as given, with no therapy-day
                     // or time zone conversion applied here.
-                    IPTDDataAccessRoute.LoadByTimeSpan(patientID, start, end, ref rawPtds);
+                    ptdDataAccess.LoadByTimeSpan(patientID, start, end, ref rawPtds);
                 }
 
                 if (rawPtds.Count > 0)
@@ -291,7 +291,7 @@ namespace Encore.BL.DataParsing
 
                         // The save happens before suspects are removed, so suspect days and
                         // sessions are stored but not returned to the caller.
-                        IPSTDDataAccessRoute.Save(patientID, pstd, summarizedPeriodHealthStats);
+                        pstdDataAccess.Save(patientID, pstd, summarizedPeriodHealthStats);
 
                         // Now that the data is stored in the database, remove the suspects. 
                         RemoveSuspectInteractionData(ref pstd);
@@ -403,13 +403,13 @@ namespace Encore.BL.DataParsing
                     // re-summary covers the whole span from the earliest to the latest stale date,
                     // which may also include dates that were not stale.
                     DateTime firstRecalcDay = DateTime.MaxValue;
-                    DateTime lastRecalDay = DateTime.MinValue;
+                    DateTime lastRecalcDay = DateTime.MinValue;
 
                     foreach (DateTime recalcDate in datesNeedingRecalc)
                     {
-                        if (recalcDate > lastRecalDay)
+                        if (recalcDate > lastRecalcDay)
                         {
-                            lastRecalDay = recalcDate;
+                            lastRecalcDay = recalcDate;
                         }
 
                         if (recalcDate < firstRecalcDay)
@@ -420,7 +420,7 @@ namespace Encore.BL.DataParsing
 
                     // This overload looks up the patient's time zone and start-of-day hour, and
                     // re-summarizes and saves if the stored data is incomplete.
-                    PatientSummarizedTherapyData pst = GetPSTD(patientID, firstRecalcDay, lastRecalDay, false);
+                    PatientSummarizedTherapyData pst = GetPSTD(patientID, firstRecalcDay, lastRecalcDay, false);
 
                     foreach (SummarizedDay day in pst.SummarizedDays.Values)
                     {
@@ -577,8 +577,8 @@ namespace Encore.BL.DataParsing
             Nullable<DateTime> lastComplianceDateWithUsage = null;
             Nullable<DateTime> firstUsageDate = null;
             Nullable<DateTime> lastUsageDate = null;
-            Nullable<DateTime> firstDateAfterStart = null;
-            Nullable<DateTime> firstDateBeforeEnd = null;
+            Nullable<DateTime> possessionStart = null;
+            Nullable<DateTime> possessionEnd = null;
             beginPossesionInclusive = null;
             endPossesionInclusive = null;
             firstComplianceDate = null;
@@ -590,27 +590,27 @@ namespace Encore.BL.DataParsing
 
             // Possession starts at the earlier of first usage and first compliance-with-usage. If
             // first usage is null, it stays null, even when a compliance date exists.
-            firstDateAfterStart = firstUsageDate;
+            possessionStart = firstUsageDate;
             if (firstComplianceDateWithUsage != null)
             {
                 if (firstUsageDate != null && firstComplianceDateWithUsage < firstUsageDate)
                 {
                     {
-                        firstDateAfterStart = firstComplianceDateWithUsage;
+                        possessionStart = firstComplianceDateWithUsage;
                     }
                 }
             }
 
             // Possession ends at the later of the last compliance date and the last usage. It is
             // only extended when a start was found.
-            firstDateBeforeEnd = lastComplianceDateWithUsage;
-            if (firstDateAfterStart != null)
+            possessionEnd = lastComplianceDateWithUsage;
+            if (possessionStart != null)
             {
                 if (lastComplianceDateWithUsage != null)
                 {
                     if (lastUsageDate != null && lastUsageDate > lastComplianceDateWithUsage)
                     {
-                        firstDateBeforeEnd = lastUsageDate;
+                        possessionEnd = lastUsageDate;
                     }
                 }
             }
@@ -636,14 +636,14 @@ namespace Encore.BL.DataParsing
 
             // Success needs both possession ends. The usage flag is set independently of that, so
             // usage can be true while the method returns false.
-            if (firstDateAfterStart != null && firstDateBeforeEnd != null)
+            if (possessionStart != null && possessionEnd != null)
             {
                 retVal = true;
 
                 //This is the available from the profile data
                 //This is the portion of the result set that should be used for the beginning of the 90-day window.
-                beginPossesionInclusive = firstDateAfterStart;
-                endPossesionInclusive = firstDateBeforeEnd;
+                beginPossesionInclusive = possessionStart;
+                endPossesionInclusive = possessionEnd;
 
                 //This will always be a therapy day since the profile data in ChartDatasetTherapy only has therapy day values.
                 beginPossesionInclusive = beginPossesionInclusive - offset + TimeSpan.FromHours(tzOffset);
