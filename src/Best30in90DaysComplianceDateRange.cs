@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Encore.DAL.Interface.PatientTherapyData;
 using Encore.DataContainers;
-using Encore.DI;
 using Zentevik.Obtedex.TherapyDataContainers.PSTD.V3;
 using PSTD = Zentevik.Obtedex.TherapyDataContainers.PSTD;
 
@@ -57,9 +55,6 @@ namespace Encore.BL.DataParsing
 
         private void initialize()
         {
-            Encore.DAL.Interface.PatientTherapyData.IPSTDDataAccess pstdData =
-                (IPSTDDataAccess) DIContext.GetObject("PSTDDataAccess");
-
             // A null result is reported as NoHealthStatsData, and an empty list as NoData.
             healthStats = SummarizedTherapyDataRetriever.GetHealthStatsForDateRange(patientId, startLook, endLook);
 
@@ -93,10 +88,10 @@ namespace Encore.BL.DataParsing
                 //the healthstats sorted list is sorted ascending, so the 
                 //first entry is less then the last, and so it spans just the 
                 //the startLook..endLook range
-                DateTime minDay = ((HealthStatsV3)healthStats[healthStats.Keys[0]]).Date.Date;
+                DateTime minDay = healthStats[healthStats.Keys[0]].Date.Date;
                 // The list is sorted by key, so the first and last entries give the earliest and
                 // latest stored days.
-                DateTime maxDay = ((HealthStatsV3) healthStats[healthStats.Keys[healthStats.Count - 1]]).Date.Date;
+                DateTime maxDay = healthStats[healthStats.Keys[healthStats.Count - 1]].Date.Date;
 
                 bool result;
                 // The stored days must span at least 21 calendar days, first to last inclusive.
@@ -130,7 +125,7 @@ namespace Encore.BL.DataParsing
               
                 // Always divided by 30, even when the look range is shorter. For example, 21 days
                 // gives 70%.
-                compliancePercent = (minDaysMeetTheCriteria / 30)*100;
+                compliancePercent = (minDaysMeetTheCriteria / periodInDays)*100;
                 
                 // 21 of 30 days is the pass mark.
                 if (minDaysMeetTheCriteria >= minimumDays)
@@ -174,14 +169,14 @@ namespace Encore.BL.DataParsing
                         // The stored Date is used as the key without taking .Date. The window
                         // looks up midnight dates, so an entry with a time part would not be
                         // matched. Dictionary.Add throws if two entries share the same Date.
-                        retVal.Add(((HealthStatsV3)stats).Date, ((HealthStatsV3)stats).Stats[PSTD.HealthNotificationStatistics.BlowerOnDurationInSeconds]);
+                        retVal.Add(stats.Date, ((HealthStatsV3)stats).Stats[PSTD.HealthNotificationStatistics.BlowerOnDurationInSeconds]);
                     }
                 }
                 else
                 {
                     if (((HealthStatsV3) stats).Stats.ContainsKey(PSTD.HealthNotificationStatistics.ConnectTimeDurationInSeconds))
                     {
-                        retVal.Add(((HealthStatsV3)stats).Date, ((HealthStatsV3)stats).Stats[PSTD.HealthNotificationStatistics.ConnectTimeDurationInSeconds]);
+                        retVal.Add(stats.Date, ((HealthStatsV3)stats).Stats[PSTD.HealthNotificationStatistics.ConnectTimeDurationInSeconds]);
                     }
                 }
                 

@@ -338,16 +338,14 @@ namespace Encore.BL.DataParsing
                                             //pass dates
                                             DateTime? deviceDataFirstDate = null;
                                             DateTime? deviceDataLastDate = null;
-                                            // The summary is cast to the V4 container to read its
-                                            // summarized days; the first and last keys of the
-                                            // sorted days give the date range passed to the
-                                            // notification.
-                                            if (pstd != null && ((PSTD.V4.PatientSummarizedTherapyDataV4)pstd).SummarizedDays != null && ((PSTD.V4.PatientSummarizedTherapyDataV4)pstd).SummarizedDays.Count > 0)
+                                            // The first and last keys of the sorted summarized
+                                            // days give the date range passed to the notification.
+                                            if (pstd != null && pstd.SummarizedDays != null && pstd.SummarizedDays.Count > 0)
                                             {
                                                 // SummarizedDays is a sorted list, so key 0 is the
                                                 // earliest day and the last key is the latest day.
-                                                deviceDataFirstDate = ((PSTD.V4.PatientSummarizedTherapyDataV4)pstd).SummarizedDays.Keys[0];
-                                                deviceDataLastDate = ((PSTD.V4.PatientSummarizedTherapyDataV4)pstd).SummarizedDays.Keys[((PSTD.V4.PatientSummarizedTherapyDataV4)pstd).SummarizedDays.Keys.Count - 1];
+                                                deviceDataFirstDate = pstd.SummarizedDays.Keys[0];
+                                                deviceDataLastDate = pstd.SummarizedDays.Keys[pstd.SummarizedDays.Keys.Count - 1];
                                             }
                                             notifications.GenerateNotifications(companyID, dl.PatientId, Encore.DataContainers.NotificationEvent.DataReceived, string.Empty, deviceDataFirstDate, deviceDataLastDate, dl.PTD.TransportSource);
                                         }
@@ -684,7 +682,7 @@ namespace Encore.BL.DataParsing
                 SortedList<DateTime, PSTD.HealthStats> historyHealthStats = new SortedList<DateTime, PSTD.HealthStats>();
                 // The health statistics are rebuilt into an empty list from the new summarized
                 // days, so no older history survives the recalculation.
-                Zentevik.Obtedex.TherapySummarization.Main.SummarizedTherapyDataMerger.IncorporateHealthStatsFromSummarizedDays(historyHealthStats, ((PSTD.V4.PatientSummarizedTherapyDataV4)pstd).SummarizedDays);
+                Zentevik.Obtedex.TherapySummarization.Main.SummarizedTherapyDataMerger.IncorporateHealthStatsFromSummarizedDays(historyHealthStats, pstd.SummarizedDays);
 
                 // Suspect data is updated only after the summary was saved, and with no
                 // interaction ID, because the recalculation is not tied to one download.
@@ -788,7 +786,7 @@ namespace Encore.BL.DataParsing
                     Zentevik.Obtedex.TherapyDataContainers.PSTD.PatientSummarizedTherapyData pstd = summarizationReturnStatus.PSTD;
                     // Only the aggregate data is written from the new summary; the stored
                     // summaries are left as they are.
-                    if (!PSTDDataAccess.UpdateAggregateData(patientId, ((PSTD.V4.PatientSummarizedTherapyDataV4)pstd).SummarizedDays))
+                    if (!PSTDDataAccess.UpdateAggregateData(patientId, pstd.SummarizedDays))
                     {
                         success = false;
                     }
@@ -1572,8 +1570,7 @@ namespace Encore.BL.DataParsing
                         tdd.ModelNumber = modelNumber;
                         tdd.DeviceFirmwareVersion = deviceFirmwareVersion;
                         tdd.ModemEncoreID = modemEncoreID;
-                        PTD.PatientTherapyDeviceData t = tdd;
-                        t.TransportSource = transportType;
+                        tdd.TransportSource = transportType;
 
                         TherapyDataConversion.IntegrateWaveformDataIntoPTDSessions(tdd);
                         therapyDataObjectsValidationResults = TherapyDataValidation.ValidateTherapyDeviceData(tdd);
@@ -1820,7 +1817,7 @@ namespace Encore.BL.DataParsing
                                 SortedList<DateTime, PSTD.HealthStats> healthStatsHistory = SummarizedTherapyDataMerger.GetHealthStatsFromPSTD(pstd);
                                 // The whole XML document is stored as ASCII bytes as the raw data
                                 // of the download.
-                                success = TherapyDeviceDataAccess.InsertEDITherapyDeviceData(companyID, dl, pstd, out insertTimeOut, System.Text.Encoding.ASCII.GetBytes(download.OuterXml.ToString()), StoredTherapyDataTypes.xmlCompliance, healthStatsHistory);
+                                success = TherapyDeviceDataAccess.InsertEDITherapyDeviceData(companyID, dl, pstd, out insertTimeOut, System.Text.Encoding.ASCII.GetBytes(download.OuterXml), StoredTherapyDataTypes.xmlCompliance, healthStatsHistory);
                             }
                             else
                             {
@@ -1909,7 +1906,7 @@ namespace Encore.BL.DataParsing
                                 SortedList<DateTime, PSTD.HealthStats> healthStatsHistory = SummarizedTherapyDataMerger.GetHealthStatsFromPSTD(pstd);
                                 // The whole XML document is stored as ASCII bytes as the raw data
                                 // of the download.
-                                bool pstdInsert = TherapyDeviceDataAccess.InsertTherapyDeviceData(companyID, dl, pstd, System.Text.Encoding.ASCII.GetBytes(download.OuterXml.ToString()), StoredTherapyDataTypes.xmlCompliance, healthStatsHistory);
+                                bool pstdInsert = TherapyDeviceDataAccess.InsertTherapyDeviceData(companyID, dl, pstd, System.Text.Encoding.ASCII.GetBytes(download.OuterXml), StoredTherapyDataTypes.xmlCompliance, healthStatsHistory);
                                 if (!pstdInsert)
                                 {
                                     uploadStatus = DeviceDataUploadStatus.ErrorCantMatchPatient;
@@ -2311,8 +2308,6 @@ namespace Encore.BL.DataParsing
                         // save the VIC
                         pTDataAccess.InsertComplianceVIC90Data(complianceVIC);
 
-                        complianceVIC.InteractionID = complianceVIC.InteractionID;
-                        complianceVIC.InteractionGUID = complianceVIC.InteractionGUID;
                         status = VIC90UploadStatus.Success;
                     }
                 }
@@ -3019,11 +3014,9 @@ namespace Encore.BL.DataParsing
         /// <returns>The populated performance check interaction container.</returns>
         public static DevicePerformanceCheckInteractionData PopulatePerformanceCheckInteractionFromRaw(List<Zentevik.Obtedex.TherapyDataContainers.PerformanceCheck.PerformanceCheckCodeRaw> rawCodes, int patientId, int companyId, DalTransportTypes? downloadSource)
         {
+            // Every field set below comes from the arguments, the current time in UTC or the
+            // current user.
             DevicePerformanceCheckInteractionData results = new DevicePerformanceCheckInteractionData();
-
-            // The new container replaces the one created above; every field set below comes from
-            // the arguments, the current time in UTC or the current user.
-            results = new DevicePerformanceCheckInteractionData();
             results.PerformanceCodes = rawCodes;
             results.PatientID = patientId;
             results.InteractionCompanyID = companyId;

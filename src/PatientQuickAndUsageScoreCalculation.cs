@@ -135,7 +135,6 @@ namespace Encore.BL.DataParsing
                 startOfDayHour = PatientFacade.Factory().GetPatientStartOfDayHour(_patientId);
             }
 
-            TimeSpan StartOfDayTimeSpan = TimeSpan.FromHours(startOfDayHour.Value);
             if (!timeZoneOffset.HasValue)
             {
                 timeZoneOffset = OfficeFacade.Factory().GetTzOffsetByPatient(_patientId).TimeZoneOffset;
@@ -158,9 +157,6 @@ namespace Encore.BL.DataParsing
             if (usage.Count > 0)
             {
                 float compliantDays = 0;
-
-                int numberOfDays;
-                numberOfDays = 0;
 
                 int value;
                 value = 0;
@@ -188,7 +184,7 @@ namespace Encore.BL.DataParsing
                     // The denominator is always baseDaysCompliance, not the days seen, so a
                     // missing day counts as non-compliant. Example: 20 compliant days of a 30-day
                     // base gives 20/30*100 = 66.67, rounded to 67.
-                    value = (int)Math.Round((double)((compliantDays / baseDaysCompliance) * 100), MidpointRounding.AwayFromZero);
+                    value = (int)Math.Round((compliantDays / baseDaysCompliance) * 100, MidpointRounding.AwayFromZero);
 
                     return value;
                 }
@@ -208,14 +204,12 @@ namespace Encore.BL.DataParsing
             // An empty list is returned as is and not copied.
             if (usageData.Count == 0) return usageData;
 
-            SortedList<DateTime, float> result = new SortedList<DateTime, float>();
-
             DateTime endDate = (from u in usageData.Keys orderby u descending select u).First();
             // Keeps maximumUsageDays calendar days ending on the latest key, counting both ends.
             // Example: latest key Mar 31 with 30 days keeps Mar 2 to Mar 31.
             DateTime startDate = endDate.AddDays(-(maximumUsageDays - 1));
 
-            result = new SortedList<DateTime, float>(usageData.Where(u => u.Key >= startDate && u.Key <= endDate).ToDictionary(x => x.Key, x => x.Value));
+            SortedList<DateTime, float> result = new SortedList<DateTime, float>(usageData.Where(u => u.Key >= startDate && u.Key <= endDate).ToDictionary(x => x.Key, x => x.Value));
 
             return result;
         }
@@ -241,7 +235,6 @@ namespace Encore.BL.DataParsing
             {
                 startOfDayHour = PatientFacade.Factory().GetPatientStartOfDayHour(_patientId);
             }
-            TimeSpan patientStartOfDay = TimeSpan.FromHours(startOfDayHour.Value);
             if (!timeZoneOffset.HasValue)
             {
                 timeZoneOffset = OfficeFacade.Factory().GetTzOffsetByPatient(_patientId).TimeZoneOffset;
@@ -277,7 +270,7 @@ namespace Encore.BL.DataParsing
                     TimeSpan? tempTotalDays = (lastUsageFileDate - (lastUsageFileDate.Value.AddDays(-maximumUsageDays))).Value;
                     {
                         if (totalDays != null)
-                           totalDays += (int)tempTotalDays.Value.Days;
+                           totalDays += tempTotalDays.Value.Days;
                         wholeWindowCounted = true;
                     }
                 }

@@ -263,8 +263,6 @@ namespace Encore.BL.DataParsing
                     if (processedPtds.Count > 0)
                     {
                         //// Now summarize the PTD session data into the PSTD object
-                        PatientFacade.Factory();
-
                         //This overwrites everything that happened during a load by date range.
                        pstd = new PatientSummarizedTherapyData();
 
@@ -499,7 +497,7 @@ namespace Encore.BL.DataParsing
                 PatientFacade patientFacade = PatientFacade.Factory();
                 // This method converts the dates to therapy-day local time itself, so "today" must
                 // be converted the same way before it is compared with them.
-                int startOfDayHour = (int)patientFacade.GetPatientStartOfDayHour(patientId);
+                int startOfDayHour = patientFacade.GetPatientStartOfDayHour(patientId);
                 TimeSpan offset = TimeSpan.FromHours(startOfDayHour);
                 var timeZone = OfficeFacade.Factory();
                 double tzOffset = timeZone.GetTzOffsetByPatient(patientId).TimeZoneOffset;
@@ -625,7 +623,7 @@ namespace Encore.BL.DataParsing
                 usage = true;
             }
 
-            int startOfDayHour = (int)PatientFacade.Factory().GetPatientStartOfDayHour(patientId);
+            int startOfDayHour = PatientFacade.Factory().GetPatientStartOfDayHour(patientId);
             TimeSpan offset = TimeSpan.FromHours(startOfDayHour);
             var timeZone = OfficeFacade.Factory();
             double tzOffset = timeZone.GetTzOffsetByPatient(patientId).TimeZoneOffset;
